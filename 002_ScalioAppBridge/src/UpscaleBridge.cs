@@ -174,7 +174,7 @@ public sealed class UpscaleBridge
         var format = request.Format?.ToLowerInvariant() switch
         {
             "jpeg" or "jpg" => OutputFormat.Jpeg,
-            "webp" => OutputFormat.Webp,
+            "webp" => OutputFormat.WebP,
             _ => OutputFormat.Png
         };
         var preset = request.CropPreset?.ToLowerInvariant() switch
