@@ -16,9 +16,9 @@ public sealed class UpdateChecker
         typeof(UpdateChecker).Assembly.GetCustomAttribute<AssemblyInformationalVersionAttribute>()?.InformationalVersion.Split('+')[0] ?? "?";
 
     /// <summary>Fetches the feed; a network or format failure is left to the caller.</summary>
-    public async Task<UpdateCheckResult> CheckAsync(CancellationToken cancellationToken = default)
+    public async Task<UpdateCheckResult> CheckAsync()
     {
-        var feed = await Http.GetFromJsonAsync<Feed>(ScalioOptions.UpdateUrl, cancellationToken).ConfigureAwait(false)
+        var feed = await Http.GetFromJsonAsync<Feed>(ScalioOptions.UpdateUrl).ConfigureAwait(false)
             ?? throw new InvalidDataException("Güncelleme bilgisi boş.");
         var latest = feed.Version ?? throw new InvalidDataException("Güncelleme bilgisinde sürüm yok.");
         return new UpdateCheckResult(CurrentVersion, latest, Version.Parse(latest) > Version.Parse(CurrentVersion), feed.Url);
