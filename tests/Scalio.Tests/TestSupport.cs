@@ -13,7 +13,8 @@ namespace Scalio.Tests;
 
 internal static class TestSupport
 {
-    private static readonly JsonSerializerOptions Json = new(JsonSerializerDefaults.Web);
+    /// <summary>The page's JSON: web defaults, as MainWindow serializes.</summary>
+    public static readonly JsonSerializerOptions Json = new(JsonSerializerDefaults.Web);
 
     /// <summary>The engine stand-in and its models/ are copied beside the tests by the build.</summary>
     public static string EngineFolder => AppContext.BaseDirectory;
@@ -72,12 +73,11 @@ internal static class TestSupport
 /// <summary>Collects the bridge's pushed events, as MainWindow forwards them to the page.</summary>
 internal sealed class PushedEvents
 {
-    private static readonly JsonSerializerOptions Json = new(JsonSerializerDefaults.Web);
     private readonly ConcurrentDictionary<string, TaskCompletionSource<JsonElement>> _finished = new();
 
     public PushedEvents(UpscaleBridge bridge) => bridge.SetPushHandler(message =>
     {
-        var pushed = JsonSerializer.SerializeToElement(message, Json);
+        var pushed = JsonSerializer.SerializeToElement(message, TestSupport.Json);
         Assert.Equal("jobUpdated", pushed.GetProperty("event").GetString());
         var job = pushed.GetProperty("data");
         var id = job.GetProperty("jobId").GetString()!;
