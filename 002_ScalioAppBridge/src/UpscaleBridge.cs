@@ -205,6 +205,8 @@ public sealed class UpscaleBridge
             }
             catch (ArgumentException ex)
             {
+                // Jobs already registered for the earlier paths still get processed.
+                StartProcessingIfIdle();
                 return Error(request, ex.Message);
             }
 
@@ -299,7 +301,17 @@ public sealed class UpscaleBridge
                 switch (e.Status)
                 {
                     case JobStatus.Processing:
-                        currentRecord.Status = "processing";
+                        lock (_lock)
+                        {
+                            // A cancel that came after the dequeue, while the record still read
+                            // queued, stops the job here instead of letting it run.
+                            if (currentRecord.Status == "cancelled")
+                            {
+                                queue.CancelJob(internalId);
+                                return;
+                            }
+                            currentRecord.Status = "processing";
+                        }
                         break;
                     case JobStatus.Completed:
                         currentRecord.Status = "completed";
@@ -407,6 +419,7 @@ public sealed class UpscaleBridge
         catch (Exception ex)
         {
             Diagnostics.ScalioLog.Warn("bridge", "Klasör açılamadı: " + ex.Message);
+            return Error(request, "Klasör açılamadı.");
         }
         return Ok(request, new { opened = true });
     }

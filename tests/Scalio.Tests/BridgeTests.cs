@@ -49,8 +49,10 @@ public class BridgeTests
         Assert.Equal("kart.jpg", jobs[1].GetProperty("fileName").GetString());
         Assert.Equal(Path.Combine(folder, "kart-1.jpg"), jobs[1].GetProperty("resultPath").GetString());
 
-        var opened = Result(await Call(_bridge, new BridgeRequest { Action = "open_in_folder", JobId = pngId }));
-        Assert.True(opened.GetProperty("opened").GetBoolean());
+        // Explorer exists only on Windows; elsewhere the failure to start it is reported.
+        var opened = await Call(_bridge, new BridgeRequest { Action = "open_in_folder", JobId = pngId });
+        if (OperatingSystem.IsWindows()) Assert.True(Result(opened).GetProperty("opened").GetBoolean());
+        else Assert.Equal("Klasör açılamadı.", ErrorMessage(opened));
     }
 
     [Fact]
@@ -85,6 +87,10 @@ public class BridgeTests
         Assert.Equal("Büyütülecek dosya verilmedi.", ErrorMessage(await Call(_bridge, new BridgeRequest { Action = "enqueue_job", Paths = [] })));
         Assert.Contains("aynı anda", ErrorMessage(await Call(_bridge, new BridgeRequest { Action = "enqueue_job", Paths = [png], Scale = 2, TargetWidth = 500 })));
         Assert.Contains("Ölçek", ErrorMessage(await Call(_bridge, new BridgeRequest { Action = "enqueue_job", Paths = [png], Scale = 8 })));
+        // A blank path after a good one is refused, and the good one's job still runs.
+        Assert.StartsWith("Kaynak yol boş olamaz.", ErrorMessage(await Call(_bridge, new BridgeRequest { Action = "enqueue_job", Paths = [png, " "], Scale = 2 })));
+        var before = Result(await Call(_bridge, new BridgeRequest { Action = "get_queue_state" })).GetProperty("jobs")[0];
+        Assert.Equal("completed", (await _pushed.WhenFinished(before.GetProperty("jobId").GetString()!)).GetProperty("status").GetString());
         Assert.Equal("Unknown request: resize", ErrorMessage(await Call(_bridge, new BridgeRequest { Action = "resize" })));
         Assert.Equal("Dosya bulunamadı.", ErrorMessage(await Call(_bridge, new BridgeRequest { Action = "open_in_folder", JobId = Guid.NewGuid().ToString() })));
 

@@ -80,6 +80,11 @@ public class EngineTests
 
         var silent = await Assert.ThrowsAsync<EngineFailedException>(() => Run(new RecordingProcessRunner(("", false))));
         Assert.Equal("Motor başarısız oldu (çıkış kodu 3).", silent.Message);
+
+        // A file left at the output path by an earlier run is no success when this run fails.
+        File.WriteAllText(Output, "eski");
+        await Assert.ThrowsAsync<EngineFailedException>(() => new EsrganRunner(new RecordingProcessRunner(("", false)))
+            .RunAsync(Engine, ModelsFolder, Input, Output, EsrganModel.Anime, 4));
     }
 
     [Fact]

@@ -49,6 +49,26 @@ public class PipelineTests
         await Assert.ThrowsAsync<FileNotFoundException>(() => Run(Path.Combine(_folder, "yok.png"), scale: 2));
     }
 
+    [Fact]
+    public async Task QueueRunsEachJobOnceAndKeepsJobsAddedDuringARunForTheNext()
+    {
+        var queue = new UpscaleQueue(_pipeline);
+        var job = UpscaleJob.Create(Image(_folder, "sıra.png", 20, 10), EsrganModel.Photo, OutputFormat.Png, Path.Combine(_folder, "out"), 2);
+        var statuses = new List<JobStatus>();
+        queue.StatusChanged += (_, e) =>
+        {
+            statuses.Add(e.Status);
+            if (statuses.Count == 2) queue.Enqueue(job);
+        };
+
+        queue.Enqueue(job);
+        await queue.RunAsync();
+        await queue.RunAsync();
+
+        Assert.Equal([JobStatus.Queued, JobStatus.Processing, JobStatus.Queued, JobStatus.Completed, JobStatus.Processing, JobStatus.Completed], statuses);
+        Assert.Equal(2, Directory.GetFiles(Path.Combine(_folder, "out")).Length);
+    }
+
     private static (uint, uint) Size(string path)
     {
         var (width, height, _) = Measure(path);

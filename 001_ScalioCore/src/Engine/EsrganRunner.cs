@@ -50,6 +50,10 @@ public sealed class EsrganRunner
                 Arguments = EsrganArguments.Build(inputPath, outputPath, modelName, modelsPath, scale, attemptTile),
             };
 
+            // A file left at the output path by an earlier run is removed first, so only this
+            // attempt's output can pass the success check below.
+            if (File.Exists(outputPath)) File.Delete(outputPath);
+
             Diagnostics.ScalioLog.Info(nameof(EsrganRunner), $"deneme {attempt}/{maxAttempts} · model={modelName} · ölçek={scale} · tile={attemptTile?.ToString() ?? "auto"}");
 
             // Only stderr is collected for failure analysis; stdout is logged and then dropped.

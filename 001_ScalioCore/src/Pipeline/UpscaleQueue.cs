@@ -16,6 +16,7 @@ public sealed class UpscaleQueue
 {
     private readonly UpscalePipeline _pipeline;
     private readonly List<Entry> _entries = new();
+    private readonly object _lock = new();
 
     public UpscaleQueue(UpscalePipeline pipeline)
     {
@@ -29,7 +30,10 @@ public sealed class UpscaleQueue
     public Guid Enqueue(UpscaleJob job)
     {
         var entry = new Entry(Guid.NewGuid(), job);
-        _entries.Add(entry);
+        lock (_lock)
+        {
+            _entries.Add(entry);
+        }
         Raise(entry, JobStatus.Queued);
         return entry.Id;
     }
@@ -37,26 +41,37 @@ public sealed class UpscaleQueue
     public void CancelJob(Guid jobId)
     {
         // An unknown id is ignored. Cancelling a job that is already done has no effect.
-        _entries.Find(e => e.Id == jobId)?.Cts.Cancel();
+        lock (_lock)
+        {
+            _entries.Find(e => e.Id == jobId)?.Cts.Cancel();
+        }
     }
 
     public void CancelAll()
     {
         // This cancels only jobs already in the list; jobs added later can still run.
-        foreach (var entry in _entries)
+        lock (_lock)
         {
-            entry.Cts.Cancel();
+            foreach (var entry in _entries)
+            {
+                entry.Cts.Cancel();
+            }
         }
     }
 
     public async Task RunAsync(CancellationToken cancellationToken = default)
     {
-        // The total is captured at the start, and adding to the list while the loop runs would
-        // break the foreach.
-        var total = _entries.Count;
+        // Only the jobs still queued at the start are run, from a copy: finished jobs are never
+        // run again, and jobs added while the loop runs wait for the next run.
+        List<Entry> queued;
+        lock (_lock)
+        {
+            queued = _entries.FindAll(e => e.Status == JobStatus.Queued);
+        }
+        var total = queued.Count;
         var completed = 0;
 
-        foreach (var entry in _entries)
+        foreach (var entry in queued)
         {
             // The job's token is linked with the caller's token, so either one stops the job; a
             // fresh linked source is made and disposed for each job.
