@@ -43,12 +43,8 @@ public class EngineTests
 
     static EngineTests() => File.WriteAllText(Engine, "");
 
-    private static async Task Run(RecordingProcessRunner runner, int? tile = null, CancellationToken cancellationToken = default)
-    {
-        File.Delete(Output);
-        await new EsrganRunner(runner).RunAsync(Engine, ModelsFolder, Input,
-            Output, EsrganModel.Anime, 4, tile, cancellationToken);
-    }
+    private static Task Run(RecordingProcessRunner runner, int? tile = null, CancellationToken cancellationToken = default) =>
+        new EsrganRunner(runner).RunAsync(Engine, ModelsFolder, Input, Output, EsrganModel.Anime, 4, tile, cancellationToken);
 
     [Theory]
     [InlineData(null, 400)]
@@ -78,13 +74,10 @@ public class EngineTests
         Assert.Equal("decode image <input> failed\nmodel <models>/x.param", error.Message);
         Assert.Single(failed.Arguments);
 
-        var silent = await Assert.ThrowsAsync<EngineFailedException>(() => Run(new RecordingProcessRunner(("", false))));
-        Assert.Equal("Motor başarısız oldu (çıkış kodu 3).", silent.Message);
-
         // A file left at the output path by an earlier run is no success when this run fails.
         File.WriteAllText(Output, "eski");
-        await Assert.ThrowsAsync<EngineFailedException>(() => new EsrganRunner(new RecordingProcessRunner(("", false)))
-            .RunAsync(Engine, ModelsFolder, Input, Output, EsrganModel.Anime, 4));
+        var silent = await Assert.ThrowsAsync<EngineFailedException>(() => Run(new RecordingProcessRunner(("", false))));
+        Assert.Equal("Motor başarısız oldu (çıkış kodu 3).", silent.Message);
     }
 
     [Fact]
