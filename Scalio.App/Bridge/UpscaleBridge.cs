@@ -33,11 +33,11 @@ public sealed class UpscaleBridge
 
     public UpscaleBridge()
     {
-        var runner = Path.Combine(ScalioOptions.EnginePath, "realesrgan-ncnn-vulkan.exe");
+        var engine = Path.Combine(ScalioOptions.EnginePath, "realesrgan-ncnn-vulkan.exe");
         var models = Path.Combine(ScalioOptions.EnginePath, "models");
 
         _pipeline = new UpscalePipeline(
-            new EsrganUpscaleEngine(runner, models));
+            new EsrganUpscaleEngine(engine, models));
     }
 
     public void SetPushHandler(Action<object> push) => _pushEvent = push;

@@ -36,7 +36,7 @@ public sealed class UpscalePipeline
         // share the engine output file.
         var tempDirectory = Path.Combine(Path.GetTempPath(), "Scalio", "jobs", Guid.NewGuid().ToString("N"));
         Directory.CreateDirectory(tempDirectory);
-        var enginedOutput = Path.Combine(tempDirectory, "engine-output.png");
+        var engineOutput = Path.Combine(tempDirectory, "engine-output.png");
 
         try
         {
@@ -44,10 +44,10 @@ public sealed class UpscalePipeline
             // The engine is always run at 4x; the requested scale or width is applied afterwards
             // with Lanczos.
             await _engine.UpscaleAsync(
-                job.SourcePath, enginedOutput, job.Model, scale: 4, tileSize, cancellationToken)
+                job.SourcePath, engineOutput, job.Model, scale: 4, tileSize, cancellationToken)
                 .ConfigureAwait(false);
 
-            using var image = new MagickImage(enginedOutput);
+            using var image = new MagickImage(engineOutput);
 
             // The size comes from the source, not the 4x image: a 1000x500 source at scale 2
             // becomes 2000x1000.
