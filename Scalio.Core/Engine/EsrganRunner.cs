@@ -54,13 +54,13 @@ public sealed class EsrganRunner
             // attempt's output can pass the success check below.
             if (File.Exists(outputPath)) File.Delete(outputPath);
 
-            Diagnostics.ScalioLog.Info(nameof(EsrganRunner), $"deneme {attempt}/{maxAttempts} · model={modelName} · ölçek={scale} · tile={attemptTile?.ToString() ?? "auto"}");
+            ScalioLog.Info(nameof(EsrganRunner), $"deneme {attempt}/{maxAttempts} · model={modelName} · ölçek={scale} · tile={attemptTile?.ToString() ?? "auto"}");
 
             // Only stderr is collected for failure analysis; stdout is logged and then dropped.
             var result = await _runner.RunAsync(
                 request,
-                onStdOut: line => Scalio.Core.Diagnostics.ScalioLog.Debug("EsrganRunner", sanitize(line)),
-                onStdErr: line => { stderrLines.Add(line); Scalio.Core.Diagnostics.ScalioLog.Debug("EsrganRunner", sanitize(line)); },
+                onStdOut: line => ScalioLog.Debug("EsrganRunner", sanitize(line)),
+                onStdErr: line => { stderrLines.Add(line); ScalioLog.Debug("EsrganRunner", sanitize(line)); },
                 cancellationToken)
                 .ConfigureAwait(false);
 
@@ -71,7 +71,7 @@ public sealed class EsrganRunner
             // The output file's existence and non-zero size are the success criteria, checked ahead of the exit code.
             if (File.Exists(outputPath) && new FileInfo(outputPath).Length > 0)
             {
-                Scalio.Core.Diagnostics.ScalioLog.Info(nameof(EsrganRunner), "tamamlandı");
+                ScalioLog.Info(nameof(EsrganRunner), "tamamlandı");
                 return;
             }
 
@@ -83,7 +83,7 @@ public sealed class EsrganRunner
             if (outOfMemory && attempt < maxAttempts)
             {
                 attemptTile = NextSmallerTile(attemptTile);
-                Scalio.Core.Diagnostics.ScalioLog.Warn(nameof(EsrganRunner), $"bellek yetersiz, tile={attemptTile} ile yeniden deneniyor");
+                ScalioLog.Warn(nameof(EsrganRunner), $"bellek yetersiz, tile={attemptTile} ile yeniden deneniyor");
                 continue;
             }
 
@@ -92,8 +92,8 @@ public sealed class EsrganRunner
 
             // The raw stderr is sanitized before it becomes an exception message, so user paths
             // never reach the caller.
-            var code = sanitize(output);
-            throw new EngineFailedException(code.Length > 0 ? code : $"Motor başarısız oldu (çıkış kodu {result.ExitCode}).");
+            var message = sanitize(output);
+            throw new EngineFailedException(message.Length > 0 ? message : $"Motor başarısız oldu (çıkış kodu {result.ExitCode}).");
         }
 
         // Reached only if the loop exits without returning or throwing, which the branches above

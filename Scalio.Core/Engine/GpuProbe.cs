@@ -53,7 +53,7 @@ public sealed class GpuProbe
             var request = new ProcessRunRequest
             {
                 FileName = enginePath,
-                Arguments = EsrganArguments.Build(probeInput, outputPath, "realesrgan-x4plus", modelsPath, scale: 2, tileSize: 32),
+                Arguments = EsrganArguments.Build(probeInput, outputPath, EsrganModel.Photo.ToModelName(), modelsPath, scale: 2, tileSize: 32),
             };
 
             // The exit code is ignored; as with a real run, only the output file decides
