@@ -49,9 +49,11 @@ public class BridgeTests
         Assert.Equal("kart.jpg", jobs[1].GetProperty("fileName").GetString());
         Assert.Equal(Path.Combine(folder, "kart-1.jpg"), jobs[1].GetProperty("resultPath").GetString());
 
-        // Explorer exists only on Windows; elsewhere the failure to start it is reported.
+        // Explorer starts on Windows; elsewhere the shell start hands it to xdg-open where that is on
+        // PATH, and where it is not, the failure to start it is reported.
         var opened = await Call(_bridge, new BridgeRequest { Action = "open_in_folder", JobId = pngId });
-        if (OperatingSystem.IsWindows()) Assert.True(Result(opened).GetProperty("opened").GetBoolean());
+        var xdgOpen = (Environment.GetEnvironmentVariable("PATH") ?? "").Split(Path.PathSeparator).Any(dir => File.Exists(Path.Combine(dir, "xdg-open")));
+        if (OperatingSystem.IsWindows() || xdgOpen) Assert.True(Result(opened).GetProperty("opened").GetBoolean());
         else Assert.Equal("Klasör açılamadı.", ErrorMessage(opened));
     }
 
